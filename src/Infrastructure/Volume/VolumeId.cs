@@ -1,0 +1,10 @@
+/*
+ * Identifiers of post-processing volumes, each with a fixed integer value.
+ */
+namespace Code.Infrastructure.Volume
+{
+    public enum VolumeId
+    {
+        MenuRetro       = 0,
+    }
+}
