@@ -5,7 +5,6 @@ using Cysharp.Threading.Tasks;
 using R3;
 using Reflex.Core;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Object = System.Object;
 
 namespace Code.Game.TestingLevel

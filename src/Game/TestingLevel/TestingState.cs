@@ -18,7 +18,6 @@ using Cysharp.Threading.Tasks;
 using KinematicCharacterController;
 using ObservableCollections;
 using Reflex.Core;
-using Reflex.Extensions;
 using Reflex.Injectors;
 using R3;
 using UnityEngine;
@@ -30,6 +29,8 @@ namespace Code.Game.TestingLevel
     [State(typeof(AppStates), typeof(AppStateMachineContext))]
     public partial class TestingState : BaseState<AppStates, AppStateMachineContext>
     {
+        public TestingState(AppStateMachineContext context) : base(context) { }
+
         public override AppStates MyState => AppStates.Testing;
 
         public override async UniTask EnterState()
@@ -37,7 +38,7 @@ namespace Code.Game.TestingLevel
             Cursor.lockState = CursorLockMode.Locked;
 
             Context.InputService.EnableMap(ActionMappings.Debug);
-            Context.InputService.BindActionPerformed(ActionMappings.Debug, Code.Infrastructure.Input.Debug.ToggleBattleMode, ToggleBattleMode);
+            Context.InputService.BindActionPerformed((int)ActionMappings.Debug, (int)DebugActions.ToggleBattleMode, ToggleBattleMode);
             
             Context.InputService.EnableMap(ActionMappings.OpenMovement);
             Context.InputService.EnableMap(ActionMappings.UI);
@@ -113,7 +114,7 @@ namespace Code.Game.TestingLevel
         public override async UniTask ExitState()
         {
             Context.InputService.DisableMap(ActionMappings.Debug);
-            Context.InputService.UnbindActionPerformed(ActionMappings.Debug, Code.Infrastructure.Input.Debug.ToggleBattleMode, ToggleBattleMode);
+            Context.InputService.UnbindActionPerformed((int)ActionMappings.Debug, (int)DebugActions.ToggleBattleMode, ToggleBattleMode);
             
             Context.InputService.DisableMap(ActionMappings.OpenMovement);
             

@@ -11,7 +11,7 @@ namespace Code.Infrastructure.SceneLoader
 {
     public interface ISceneLoader
     {
-        UniTask LoadSceneAsync(SceneId id, LoadSceneMode loadMode, bool setActive, 
+        UniTask LoadSceneAsync(SceneId id, LoadSceneMode loadMode, bool setActive = false, 
             Action<Scene, ContainerBuilder> extraInstall = null,
             Action<Scene, ContainerBuilder> overrideParent = null);
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Code.Infrastructure.Generators;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 
@@ -22,6 +25,14 @@ namespace Code.Infrastructure.StateMachine
         protected AbstractStateMachine(TStateMachineContext stateMachineContext)
         {
             StateMachineContext = stateMachineContext;
+            foreach (var type in new[] { GetType().Assembly, typeof(TStateMachineContext).Assembly }.Distinct().SelectMany(a => a.GetTypes()))
+            {
+                var attribute = type.GetCustomAttribute<StateAttribute>();
+                if (type.IsAbstract || attribute == null || attribute.StateEnum != typeof(TStateEnum) || attribute.Context != typeof(TStateMachineContext)) continue;
+                var state = (BaseState<TStateEnum, TStateMachineContext>)Activator.CreateInstance(type, stateMachineContext);
+                States[state.MyState] = state;
+                StatesTypes[state.MyState] = type;
+            }
         }
 
         public virtual async UniTask SwitchState(TStateEnum nextState)

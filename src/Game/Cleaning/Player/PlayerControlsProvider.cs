@@ -35,9 +35,9 @@ namespace Code.Game.Cleaning.Player
             
             _inputService = inputService;
             
-            _inputService.BindActionPerformed(InputActionScheme.Space, InputKeyCodes.MobaMove,
+            _inputService.BindActionPerformed((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Movement,
                 MovementPerformed);
-            _inputService.BindActionCancelled(InputActionScheme.Space, InputKeyCodes.MobaMove,
+            _inputService.BindActionCancelled((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Movement,
                 MovementCancelled);
         }
 
@@ -74,9 +74,9 @@ namespace Code.Game.Cleaning.Player
         {
             // Unbinds the same method groups that were bound; the delegates compare equal, so the
             // bindings made in Construct are removed.
-            _inputService.UnbindActionPerformed(InputActionScheme.Space, InputKeyCodes.MobaMove,
+            _inputService.UnbindActionPerformed((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Movement,
                 MovementPerformed);
-            _inputService.UnbindActionCancelled(InputActionScheme.Space, InputKeyCodes.MobaMove,
+            _inputService.UnbindActionCancelled((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Movement,
                 MovementCancelled);
         }
     }

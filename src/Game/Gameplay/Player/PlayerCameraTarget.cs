@@ -64,15 +64,15 @@ namespace Code.Game.Gameplay.Player
         
         public override UniTask EnterState()
         {
-            Context.InputService.BindActionPerformed(InputActionScheme.Space, InputKeyCodes.Look, LookPerformed);
-            Context.InputService.BindActionCancelled(InputActionScheme.Space, InputKeyCodes.Look, LookCancelled);
+            Context.InputService.BindActionPerformed((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Watchment, LookPerformed);
+            Context.InputService.BindActionCancelled((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Watchment, LookCancelled);
             return UniTask.CompletedTask;
         }
         
         public override UniTask ExitState()
         {
-            Context.InputService.UnbindActionPerformed(InputActionScheme.Space, InputKeyCodes.Look, LookPerformed);
-            Context.InputService.UnbindActionCancelled(InputActionScheme.Space, InputKeyCodes.Look, LookCancelled);
+            Context.InputService.UnbindActionPerformed((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Watchment, LookPerformed);
+            Context.InputService.UnbindActionCancelled((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Watchment, LookCancelled);
             return UniTask.CompletedTask;
         }
         

@@ -6,9 +6,7 @@ using Code.Game.TestingLevel;
 using Cysharp.Threading.Tasks;
 using R3;
 using Reflex.Attributes;
-using Reflex.Extensions;
 using Reflex.Injectors;
-using UnityEngine.AI;
 
 namespace Code.Game.Gameplay.Player
 {

@@ -32,31 +32,33 @@ namespace Code.Game.OfficeGame.BattleMode
         private readonly Collider[] _overlapBuffer = new Collider[8];
         private SphereCollider _dummySphere;
 
+        public CameraBattleModeState(CameraStateMachineContext context) : base(context) { }
+
         public override CameraMode MyState => CameraMode.BattleMode;
 
         public override UniTask EnterState()
         {
             Context.InputService.BindActionPerformed(
-                Code.Infrastructure.Input.ActionMappings.BattleMode,
-                Code.Infrastructure.Input.BattleMode.CameraMovement,
+                (int)Code.Infrastructure.Input.ActionMappings.BattleMode,
+                (int)Code.Infrastructure.Input.BattleModeActions.Movement,
                 SetMovement
             );
             
             Context.InputService.BindActionCancelled(
-                Code.Infrastructure.Input.ActionMappings.BattleMode,
-                Code.Infrastructure.Input.BattleMode.CameraMovement,
+                (int)Code.Infrastructure.Input.ActionMappings.BattleMode,
+                (int)Code.Infrastructure.Input.BattleModeActions.Movement,
                 ResetMovement
             );
             
             Context.InputService.BindActionPerformed(
-                Code.Infrastructure.Input.ActionMappings.BattleMode,
-                Code.Infrastructure.Input.BattleMode.Look,
+                (int)Code.Infrastructure.Input.ActionMappings.BattleMode,
+                (int)Code.Infrastructure.Input.BattleModeActions.Watchment,
                 LookPerformed
             );
             
             Context.InputService.BindActionCancelled(
-                Code.Infrastructure.Input.ActionMappings.BattleMode,
-                Code.Infrastructure.Input.BattleMode.Look,
+                (int)Code.Infrastructure.Input.ActionMappings.BattleMode,
+                (int)Code.Infrastructure.Input.BattleModeActions.Watchment,
                 LookCancelled
             );
 
@@ -76,26 +78,26 @@ namespace Code.Game.OfficeGame.BattleMode
         public override UniTask ExitState()
         {
             Context.InputService.UnbindActionPerformed(
-                Code.Infrastructure.Input.ActionMappings.BattleMode,
-                Code.Infrastructure.Input.BattleMode.CameraMovement,
+                (int)Code.Infrastructure.Input.ActionMappings.BattleMode,
+                (int)Code.Infrastructure.Input.BattleModeActions.Movement,
                 SetMovement
             );
             
             Context.InputService.UnbindActionCancelled(
-                Code.Infrastructure.Input.ActionMappings.BattleMode,
-                Code.Infrastructure.Input.BattleMode.CameraMovement,
+                (int)Code.Infrastructure.Input.ActionMappings.BattleMode,
+                (int)Code.Infrastructure.Input.BattleModeActions.Movement,
                 ResetMovement
             );
             
             Context.InputService.UnbindActionPerformed(
-                Code.Infrastructure.Input.ActionMappings.BattleMode,
-                Code.Infrastructure.Input.BattleMode.Look,
+                (int)Code.Infrastructure.Input.ActionMappings.BattleMode,
+                (int)Code.Infrastructure.Input.BattleModeActions.Watchment,
                 LookPerformed
             );
             
             Context.InputService.UnbindActionCancelled(
-                Code.Infrastructure.Input.ActionMappings.BattleMode,
-                Code.Infrastructure.Input.BattleMode.Look,
+                (int)Code.Infrastructure.Input.ActionMappings.BattleMode,
+                (int)Code.Infrastructure.Input.BattleModeActions.Watchment,
                 LookCancelled
             );
             

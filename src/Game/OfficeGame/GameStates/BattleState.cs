@@ -23,12 +23,14 @@ namespace Code.Game.OfficeGame.GameStates
         private BattleTimeline _battleTimeline = new BattleTimeline();
         private CancellationTokenSource _battleTokenSource = new CancellationTokenSource();
         
+        public BattleState(AppStateMachineContext context) : base(context) { }
+
         public override AppStates MyState => AppStates.BattleState;
 
         public override async UniTask EnterState()
         {
             Context.InputService.EnableMap(ActionMappings.Debug);
-            Context.InputService.BindActionPerformed(ActionMappings.Debug, Code.Infrastructure.Input.Debug.ToggleBattleMode, ToggleBattleMode);
+            Context.InputService.BindActionPerformed((int)ActionMappings.Debug, (int)DebugActions.ToggleBattleMode, ToggleBattleMode);
             
             Context.InputService.EnableMap(ActionMappings.BattleMode);
 
@@ -89,7 +91,7 @@ namespace Code.Game.OfficeGame.GameStates
             }
             
             Context.InputService.DisableMap(ActionMappings.Debug);
-            Context.InputService.UnbindActionPerformed(ActionMappings.Debug, Code.Infrastructure.Input.Debug.ToggleBattleMode, ToggleBattleMode);
+            Context.InputService.UnbindActionPerformed((int)ActionMappings.Debug, (int)DebugActions.ToggleBattleMode, ToggleBattleMode);
             Context.InputService.DisableMap(ActionMappings.BattleMode);
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using Code.Infrastructure.AssetManagement;
 using Code.Infrastructure.SceneLoader;
 using Cysharp.Threading.Tasks;
 using R3;

@@ -30,6 +30,7 @@ namespace Code.Game.Gameplay.Player.Factory
             if (_playerInstance is null)
             {
                 GameObject player = await Addressables.InstantiateAsync(_config.Config.Player).ToUniTask();
+                Object.DontDestroyOnLoad(player);
                 _playerInstance = player;
             }
 
