@@ -104,22 +104,18 @@ namespace Play
                 Console.WriteLine($"no such action: {words[0]} (write <Map>/<Action> [x y], <Map>/<Action> up, wait N or show)");
                 return;
             }
-            if (!action.enabled) Console.WriteLine($"{words[0]} does nothing now: its map is disabled");
-            if (words.Length == 2 && words[1] == "up")
-            {
-                action.Cancel();
-                return;
-            }
+            var release = words.Length == 2 && words[1] == "up";
             var value = Vector2.zero;
-            if (words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
-                                  && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var y))
-                value = new Vector2(x, y);
-            else if (words.Length != 1)
+            if (!release && words.Length != 1 && !(words.Length == 3
+                    && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value.x)
+                    && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value.y)))
             {
                 Console.WriteLine($"usage: {words[0]} [x y] or {words[0]} up");
                 return;
             }
-            action.Perform(value);
+            if (!action.enabled) Console.WriteLine($"{words[0]} does nothing now: its map is disabled");
+            if (release) action.Cancel();
+            else action.Perform(value);
         }
 
         private static void Show()
@@ -129,7 +125,8 @@ namespace Play
             Console.WriteLine($"app: {root.Resolve<AppStateMachine>().CurrentState}, camera: {camera.CurrentState}");
             var player = Object.FindAnyObjectByType<KinematicCharacterMotor>();
             if (player) Console.WriteLine($"player: {Format(player.transform)}");
-            if (camera.Camera) Console.WriteLine($"camera: {Format(camera.Camera.transform)}");
+            var view = Object.FindAnyObjectByType<UnityEngine.Camera>();
+            if (view) Console.WriteLine($"camera: {Format(view.transform)}");
         }
 
         private static string Format(Transform t)

@@ -89,13 +89,18 @@ namespace Tests
         {
             using var world = new World();
             world.Do("Debug/ToggleBattleMode", "wait 2");
-            Assert.Equal(AppStates.BattleState, World.Resolve<AppStateMachine>().CurrentState);
-            Assert.Equal(CameraMode.BattleMode, World.Resolve<CameraStateMachine>().CurrentState);
-            Assert.False(World.Player.GetComponent<PlayerControlsProvider>().enabled);
-            Assert.False(World.Player.GetComponent<PlayerAnimator>().Animator.enabled);
-            Assert.Equal(SimulationMode.Script, Physics.simulationMode);
-            Assert.False(KinematicCharacterSystem.Settings.AutoSimulation);
-            Assert.True(Panel.gameObject.activeInHierarchy);
+            AssertBattleMode(true);
+        }
+
+        private static void AssertBattleMode(bool on)
+        {
+            Assert.Equal(on ? AppStates.BattleState : AppStates.Testing, World.Resolve<AppStateMachine>().CurrentState);
+            Assert.Equal(on ? CameraMode.BattleMode : CameraMode.OpenMovement, World.Resolve<CameraStateMachine>().CurrentState);
+            Assert.Equal(!on, World.Player.GetComponent<PlayerControlsProvider>().enabled);
+            Assert.Equal(!on, World.Player.GetComponent<PlayerAnimator>().Animator.enabled);
+            Assert.Equal(on ? SimulationMode.Script : SimulationMode.FixedUpdate, Physics.simulationMode);
+            Assert.Equal(!on, KinematicCharacterSystem.Settings.AutoSimulation);
+            Assert.Equal(on, Panel.gameObject.activeInHierarchy);
         }
 
         [Fact]
@@ -132,13 +137,7 @@ namespace Tests
         {
             using var world = new World();
             world.Do("Debug/ToggleBattleMode", "wait 2", "Debug/ToggleBattleMode", "wait 2");
-            Assert.Equal(AppStates.Testing, World.Resolve<AppStateMachine>().CurrentState);
-            Assert.Equal(CameraMode.OpenMovement, World.Resolve<CameraStateMachine>().CurrentState);
-            Assert.True(World.Player.GetComponent<PlayerControlsProvider>().enabled);
-            Assert.True(World.Player.GetComponent<PlayerAnimator>().Animator.enabled);
-            Assert.Equal(SimulationMode.FixedUpdate, Physics.simulationMode);
-            Assert.True(KinematicCharacterSystem.Settings.AutoSimulation);
-            Assert.False(Panel.gameObject.activeInHierarchy);
+            AssertBattleMode(false);
             world.Do("OpenMovement/Movement 0 1", "wait 20");
             Assert.True(World.Player.transform.position.z > 0.5f);
         }
