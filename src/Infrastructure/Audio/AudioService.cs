@@ -94,8 +94,8 @@ namespace Code.Infrastructure.Audio
             while (source && (loop == null ? source.isPlaying : !loop.IsCancellationRequested)) await UniTask.Yield();
 
             if (!source) return;
-            source.Stop();
-            if (source != given) _pool.ReleaseSource(source);
+            if (source == given) source.Stop();
+            else _pool.ReleaseSource(source);
         }
     }
 }
