@@ -1,8 +1,11 @@
 // One test a job of the game, through the world that play/ builds and its input lines.
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Code.Game.Cleaning.Player;
 using Code.Game.Gameplay.Player;
+using Code.Game.Gameplay.Player.Factory;
 using Code.Game.OfficeGame.Entities;
 using Code.Game.OfficeGame.Location;
 using Code.Infrastructure.App;
@@ -11,6 +14,7 @@ using Code.Infrastructure.Camera;
 using Code.Infrastructure.Particles;
 using Code.Infrastructure.SceneLoader;
 using Code.Infrastructure.UI;
+using Code.Infrastructure.Utils;
 using Code.Infrastructure.Volume;
 using Code.OfficeGame.BattleMode.Actions;
 using Code.OfficeGame.BattleMode.Actions.Player;
@@ -54,6 +58,14 @@ namespace Tests
             Assert.Same(World.Resolve<IUIFactory>().Canvas.transform, Panel.transform.parent);
             Assert.Equal(Vector3.zero, World.Player.transform.position);
             Assert.False(World.Player.GetComponent<MovementController>().Freeze);
+
+            var config = new SingleConfig<PlayerFactorySettings>();
+            Assert.Null(config.Config);
+            var first = config.LoadConfig().AsTask();
+            var second = config.LoadConfig().AsTask();
+            World.Await(Task.WhenAll(first, second));
+            Assert.NotNull(second.Result);
+            Assert.Same(first.Result, second.Result);
         }
 
         [Fact]
@@ -149,8 +161,12 @@ namespace Tests
             world.Do("OpenMovement/Movement 0 1", "wait 30");
             Assert.Contains("Entered TestMiniOffice", world.Log.ToString());
             Assert.DoesNotContain("Exited", world.Log.ToString());
+            var checker = World.Player.GetComponent<PlayerLocationChecker>();
+            var current = typeof(PlayerLocationChecker).GetField("_currentSegment", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal("TestMiniOffice", ((LocationSegment)current.GetValue(checker)).locationID.ToString());
             world.Do("wait 100");
             Assert.Contains("Exited TestMiniOffice", world.Log.ToString());
+            Assert.Null(current.GetValue(checker));
         }
 
         [Fact]

@@ -28,9 +28,11 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     public struct AsyncOperationHandle<TObject>
     {
         internal Op<TObject> op;
-        public bool IsDone => op?.Task.IsCompleted == true;
-        public TObject Result => IsDone ? op.Task.Result : default;
-        public AsyncOperationStatus Status => !IsDone ? default : op.error == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
+        // As in Unity, a handle that is not valid reports done, and reading its Result throws.
+        public bool IsDone => !IsValid() || op.Task.IsCompleted;
+        public TObject Result => op == null ? throw new InvalidOperationException("Attempting to use an invalid operation handle")
+            : op.Task.IsCompleted ? op.Task.Result : default;
+        public AsyncOperationStatus Status => op?.Task.IsCompleted != true ? default : op.error == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
         public Exception OperationException => op?.error;
         public Task<TObject> Task => op.Task;
         public bool IsValid() => op is { released: false };

@@ -104,7 +104,7 @@ namespace Code.Infrastructure.UI
             
             if (_gameplayCanvas)
             {
-                Addressables.ReleaseInstance(_gameplayCanvas);
+                UnityEngine.Object.Destroy(_gameplayCanvas);
             }
         }
     }

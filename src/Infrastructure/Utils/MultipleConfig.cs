@@ -16,7 +16,7 @@ namespace Code.Infrastructure.Utils
         
         public async UniTask<IList<TConfig>> LoadConfigs()
         {
-            if (_configsHandle.IsValid()) return _configsHandle.Result;
+            if (_configsHandle.IsValid()) return await _configsHandle;
             
             var configLocator = Container.RootContainer.Resolve<IConfigLocator>();
             var assetBuffConfigsReference = configLocator.TryGetManyConfigAssetReferences<TConfig>();

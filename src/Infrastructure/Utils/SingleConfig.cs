@@ -12,11 +12,11 @@ namespace Code.Infrastructure.Utils
     {
         private AsyncOperationHandle<TConfig> _configHandle;
 
-        public TConfig Config => _configHandle.IsDone == false ? null : _configHandle.Result;
+        public TConfig Config => _configHandle.IsValid() && _configHandle.IsDone ? _configHandle.Result : null;
         
         public async UniTask<TConfig> LoadConfig()
         {
-            if (_configHandle.IsValid()) return _configHandle.Result;
+            if (_configHandle.IsValid()) return await _configHandle;
             
             var configLocator = Container.RootContainer.Resolve<IConfigLocator>();
             var assetBuffConfigsReference = configLocator.TryGetConfigAssetReference<TConfig>();

@@ -33,7 +33,6 @@ namespace Code.Game.OfficeGame.Location
             if (_currentSegment == trigger.segment)
             {
                 (_previousSegment, _currentSegment) = (_currentSegment, _previousSegment);
-                _currentSegment = trigger.segment;
             }
         }
     }
