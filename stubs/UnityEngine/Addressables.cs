@@ -28,7 +28,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     public struct AsyncOperationHandle<TObject>
     {
         internal Op<TObject> op;
-        // As in Unity, a handle that is not valid reports done, and reading its Result throws.
+        // As in Unity, a handle that is not valid reports done; reading the Result of one that never loaded throws.
         public bool IsDone => !IsValid() || op.Task.IsCompleted;
         public TObject Result => op == null ? throw new InvalidOperationException("Attempting to use an invalid operation handle")
             : op.Task.IsCompleted ? op.Task.Result : default;
