@@ -66,7 +66,7 @@ namespace Code.Game
             
             // One singleton is exposed under three interfaces, so the loader, the initializer and
             // the container manager all resolve to the same instance.
-            containerBuilder.RegisterType(typeof(CustomCustomSceneManager), new[] { typeof(ISceneLoader), typeof(ICustomSceneManagerInitializer), typeof(ISceneContainerManager) }, Lifetime.Singleton, Resolution.Lazy);
+            containerBuilder.RegisterType(typeof(CustomSceneManager), new[] { typeof(ISceneLoader), typeof(ICustomSceneManagerInitializer), typeof(ISceneContainerManager) }, Lifetime.Singleton, Resolution.Lazy);
             containerBuilder.RegisterType(typeof(InputService), new[] { typeof(IInputService), typeof(IInputServiceInitializer) }, Lifetime.Singleton, Resolution.Lazy);
             
             // Eager singletons are created when the container is built, while Lazy ones are

@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 
 namespace Code.Infrastructure.SceneLoader
 {
-    public class CustomCustomSceneManager : ISceneLoader, ICustomSceneManagerInitializer, ISceneContainerManager
+    public class CustomSceneManager : ISceneLoader, ICustomSceneManagerInitializer, ISceneContainerManager
     {
         private Dictionary<SceneId, SceneSettings> _configs;
         private readonly Dictionary<SceneId, AsyncOperationHandle<SceneInstance>> _scenes = new();
@@ -22,7 +22,7 @@ namespace Code.Infrastructure.SceneLoader
 
         public ObservableDictionary<SceneId, Container> ScenesContainers { get; } = new();
 
-        public CustomCustomSceneManager(IConfigLocator configLocator)
+        public CustomSceneManager(IConfigLocator configLocator)
         {
             _configsLabel = configLocator.TryGetManyConfigAssetReferences<SceneSettings>();
         }
