@@ -39,7 +39,7 @@ namespace Code.Game
         /// Set only in Bootstrap, so the callback of _ui2CamLoading and both Initialize methods
         /// depend on Bootstrap having run first.
         /// </summary>
-        private Container _thatRightContainer;
+        private Container _container;
 
         /// <summary>
         /// Whatever canvas FindAnyObjectByType returns when the bindings are installed; it is
@@ -96,16 +96,16 @@ namespace Code.Game
             {
                 // Reads cameraLoadedData, which InitializeCamera sets before its DoProgress call,
                 // and uses it to assign the canvas camera on the UI factory.
-                Camera camera = _thatRightContainer.Resolve<CameraStateMachineContext>().cameraLoadedData.Camera;
-                _thatRightContainer.Resolve<IUIFactoryInitializer>().SetCanvasCamera(camera);
+                Camera camera = _container.Resolve<CameraStateMachineContext>().cameraLoadedData.Camera;
+                _container.Resolve<IUIFactoryInitializer>().SetCanvasCamera(camera);
             });
 
         private void Bootstrap(Container container)
         {
-            _thatRightContainer = container;
+            _container = container;
             // The completion callback reads the stored container rather than the parameter, so it
             // depends on the assignment just above.
-            var essentialLoading = new Loading(0, () => EssentialLoadEnded(_thatRightContainer));
+            var essentialLoading = new Loading(0, () => EssentialLoadEnded(_container));
 
             // Each service initializer is resolved here and its load method is attached to the
             // loading; the camera and UI steps also feed _ui2CamLoading.
@@ -135,13 +135,13 @@ namespace Code.Game
 
         private async UniTask InitializeCamera()
         {
-            ICameraFactory cameraFactory = _thatRightContainer.Resolve<ICameraFactory>();
+            ICameraFactory cameraFactory = _container.Resolve<ICameraFactory>();
             var cameraLoadedData = await cameraFactory.CreateCameraStateMachine();
             // Stored on the context before CameraStateMachine is resolved and switched, so the
             // camera states can read the created camera from the context.
-            _thatRightContainer.Resolve<CameraStateMachineContext>().cameraLoadedData = cameraLoadedData;
+            _container.Resolve<CameraStateMachineContext>().cameraLoadedData = cameraLoadedData;
 
-            CameraStateMachine cameraStateMachine = _thatRightContainer.Resolve<CameraStateMachine>();
+            CameraStateMachine cameraStateMachine = _container.Resolve<CameraStateMachine>();
             // The machine is put into the None mode before its runner is created.
             await cameraStateMachine.SwitchState(CameraMode.None);
             cameraFactory.CreateCameraStateMachineRunner(cameraStateMachine);
@@ -157,7 +157,7 @@ namespace Code.Game
 
         private async UniTask InitializeUIFactory()
         {
-            var uiFactoryInitializer = _thatRightContainer.Resolve<IUIFactoryInitializer>();
+            var uiFactoryInitializer = _container.Resolve<IUIFactoryInitializer>();
             // Configs are awaited before the canvas is set, and _ui2CamLoading advances only after
             // both are done.
             await uiFactoryInitializer.LoadConfigs();
