@@ -19,8 +19,8 @@ namespace Code.Infrastructure.Utils
             if (_configsHandle.IsValid()) return await _configsHandle;
             
             var configLocator = Container.RootContainer.Resolve<IConfigLocator>();
-            var assetBuffConfigsReference = configLocator.TryGetManyConfigAssetReferences<TConfig>();
-            _configsHandle = Addressables.LoadAssetsAsync<TConfig>(assetBuffConfigsReference);
+            var configsLabel = configLocator.TryGetManyConfigAssetReferences<TConfig>();
+            _configsHandle = Addressables.LoadAssetsAsync<TConfig>(configsLabel);
             await _configsHandle;
             return _configsHandle.Result;
         }

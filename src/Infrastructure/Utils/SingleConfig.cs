@@ -19,8 +19,8 @@ namespace Code.Infrastructure.Utils
             if (_configHandle.IsValid()) return await _configHandle;
             
             var configLocator = Container.RootContainer.Resolve<IConfigLocator>();
-            var assetBuffConfigsReference = configLocator.TryGetConfigAssetReference<TConfig>();
-            _configHandle = Addressables.LoadAssetAsync<TConfig>(assetBuffConfigsReference);
+            var configReference = configLocator.TryGetConfigAssetReference<TConfig>();
+            _configHandle = Addressables.LoadAssetAsync<TConfig>(configReference);
             await _configHandle;
             return _configHandle.Result;
         }
