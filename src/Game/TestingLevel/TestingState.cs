@@ -71,8 +71,7 @@ namespace Code.Game.TestingLevel
             
             playerMovementController.Freeze = true;
             
-            var battlePanel = await Context.UIFactory.LoadPanel(UIPanelType.BattleActionDecision, false);
-            var battlePanelComponent = (BattleActionDecisionPanel)battlePanel;
+            var battlePanelComponent = (BattleActionDecisionPanel)await Context.UIFactory.LoadPanel(UIPanelType.BattleActionDecision, false);
             
             await UniTask.WhenAll(
                 Context.SceneLoader.LoadSceneAsync(SceneId.Testing, LoadSceneMode.Single, true,

@@ -119,8 +119,7 @@ namespace Code.Game.Gameplay.Player
         {
             // The cast succeeds only while the camera machine's current state is
             // OpenMovementCameraState; in any other state it throws InvalidCastException.
-            var e = (OpenMovementCameraState)cameraStateMachine.CurrentBaseState;
-            e.SetTarget(transform);
+            ((OpenMovementCameraState)cameraStateMachine.CurrentBaseState).SetTarget(transform);
         }
     }
 }

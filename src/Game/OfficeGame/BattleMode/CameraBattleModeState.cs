@@ -157,7 +157,7 @@ namespace Code.Game.OfficeGame.BattleMode
             for (int i = 0; i < count; i++)
             {
                 var hit = _overlapBuffer[i];
-                if (hit == (Collider)_dummySphere)
+                if (hit == _dummySphere)
                     continue;
 
                 if (Physics.ComputePenetration(
