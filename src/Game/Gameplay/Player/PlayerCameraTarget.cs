@@ -100,14 +100,14 @@ namespace Code.Game.Gameplay.Player
             float deltaY = _mouseDelta.y * _sensitivityY;
             
             
-            // 6. Обновляем углы и ограничиваем Y (вертикаль)
+            // Обновляем углы и ограничиваем Y (вертикаль)
             _rotation.x += deltaX;
             _rotation.y -= deltaY; // минус для привычного FPS-управления
             // Pitch stays within straight up and straight down, so the view cannot flip over; yaw
             // has no limit.
             _rotation.y = Mathf.Clamp(_rotation.y, -90f, 90f);
 
-            // 8. Применяем вращение к объекту камеры
+            // Применяем вращение к объекту камеры
             camTransform.localRotation = Quaternion.Euler(_rotation.y, _rotation.x, 0f);
         }
     }
