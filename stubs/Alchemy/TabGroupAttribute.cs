@@ -5,8 +5,6 @@ namespace Alchemy.Inspector
 {
     public sealed class TabGroupAttribute : Attribute
     {
-        public TabGroupAttribute(string groupName) => GroupName = groupName;
-
-        public string GroupName { get; }
+        public TabGroupAttribute(string groupName) { }
     }
 }

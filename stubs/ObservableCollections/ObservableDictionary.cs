@@ -19,19 +19,7 @@ namespace ObservableCollections
 
         internal event Action<DictionaryAddEvent<TKey, TValue>> Added;
 
-        public int Count => _items.Count;
-
-        public TValue this[TKey key]
-        {
-            get => _items[key];
-            set
-            {
-                var isNew = !_items.ContainsKey(key);
-                _items[key] = value;
-                if (isNew)
-                    Added?.Invoke(new(key, value));
-            }
-        }
+        public TValue this[TKey key] => _items[key];
 
         public void Add(TKey key, TValue value)
         {
@@ -40,10 +28,6 @@ namespace ObservableCollections
         }
 
         public bool Remove(TKey key) => _items.Remove(key);
-
-        public bool TryGetValue(TKey key, out TValue value) => _items.TryGetValue(key, out value);
-
-        public bool ContainsKey(TKey key) => _items.ContainsKey(key);
     }
 
     public static class ObservableCollectionR3Extensions

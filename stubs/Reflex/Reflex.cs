@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 
 namespace Reflex.Enums
 {
-    public enum Lifetime { Singleton, Transient, Scoped }
+    public enum Lifetime { Singleton, Transient }
 
     public enum Resolution { Lazy, Eager }
 }
@@ -45,7 +45,6 @@ namespace Reflex.Core
     {
         private static readonly HashSet<Binding> Making = new();
         internal readonly Dictionary<Type, Binding> Bindings = new();
-        private readonly Dictionary<Binding, object> _scoped = new();
 
         internal Container(Container parent) { Parent = parent; }
 
@@ -67,8 +66,6 @@ namespace Reflex.Core
         {
             if (b.HasValue)
                 return b.Value;
-            if (b.Lifetime == Lifetime.Scoped && _scoped.TryGetValue(b, out var scoped))
-                return scoped;
             if (!Making.Add(b))
                 throw new InvalidOperationException($"Reflex: circular dependency of {b.Type.FullName}");
             try
@@ -77,8 +74,6 @@ namespace Reflex.Core
                 var made = maker.Construct(b.Type);
                 if (b.Lifetime == Lifetime.Singleton)
                     (b.Value, b.HasValue) = (made, true);
-                else if (b.Lifetime == Lifetime.Scoped)
-                    _scoped[b] = made;
                 return made;
             }
             finally

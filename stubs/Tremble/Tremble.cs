@@ -5,23 +5,18 @@ using UnityEngine;
 
 namespace TinyGoose.Tremble
 {
-    public enum BrushType { Solid, Trigger, Liquid }
+    public enum BrushType { Solid, Trigger }
 
     public sealed class PrefabEntityAttribute : Attribute { }
 
     public sealed class PointEntityAttribute : Attribute
     {
-        public PointEntityAttribute(float capSize = 1f) => CapSize = capSize;
-
-        public float CapSize { get; }
+        public PointEntityAttribute(float capSize = 1f) { }
     }
 
     public sealed class BrushEntityAttribute : Attribute
     {
-        public BrushEntityAttribute(string name = null, BrushType brushType = BrushType.Solid) => (Name, BrushType) = (name, brushType);
-
-        public string Name { get; }
-        public BrushType BrushType { get; }
+        public BrushEntityAttribute(string name = null, BrushType brushType = BrushType.Solid) { }
     }
 
     public class Worldspawn : MonoBehaviour { }

@@ -1,6 +1,5 @@
 // Stand-in for UniTask: awaitable structs over Task, next-frame Yield, Forget, completion sources, Addressables awaits.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -19,11 +18,7 @@ namespace Cysharp.Threading.Tasks
 
         public static UniTask CompletedTask => default;
 
-        public static UniTask<T> FromResult<T>(T value) => new(Task.FromResult(value));
-
         public static UniTask WhenAll(params UniTask[] tasks) => new(Task.WhenAll(tasks.Select(t => t.AsTask())));
-
-        public static UniTask WhenAll(IEnumerable<UniTask> tasks) => WhenAll(tasks.ToArray());
 
         public static UniTask Yield(CancellationToken cancellationToken = default)
         {
@@ -123,8 +118,6 @@ namespace Cysharp.Threading.Tasks
         private readonly TaskCompletionSource _source = new();
         public UniTask Task => new(_source.Task);
         public bool TrySetResult() => _source.TrySetResult();
-        public bool TrySetCanceled(CancellationToken cancellationToken = default) => _source.TrySetCanceled(cancellationToken);
-        public bool TrySetException(Exception exception) => _source.TrySetException(exception);
     }
 
     public class UniTaskCompletionSource<T>
@@ -132,15 +125,11 @@ namespace Cysharp.Threading.Tasks
         private readonly TaskCompletionSource<T> _source = new();
         public UniTask<T> Task => new(_source.Task);
         public bool TrySetResult(T result) => _source.TrySetResult(result);
-        public bool TrySetCanceled(CancellationToken cancellationToken = default) => _source.TrySetCanceled(cancellationToken);
-        public bool TrySetException(Exception exception) => _source.TrySetException(exception);
     }
 
     public static class UniTaskExtensions
     {
         public static UniTask AsUniTask(this Task task) => new(task);
-
-        public static UniTask<T> AsUniTask<T>(this Task<T> task) => new(task);
 
         public static async UniTask<T> ToUniTask<T>(this AsyncOperationHandle<T> handle)
         {

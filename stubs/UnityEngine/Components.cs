@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: camera, UI, rendering, audio and particle components (state only, no output).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Audio;
@@ -26,20 +25,18 @@ namespace UnityEngine
             new() { name = name, length = (float)lengthSamples / frequency };
     }
 
-    // Plays for the clip's length in frames (looping: until stopped); one-shots likewise.
+    // Plays for the clip's length in frames (looping: until stopped).
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public bool loop;
-        public float volume = 1f, spatialBlend;
+        public float spatialBlend;
         public AudioMixerGroup outputAudioMixerGroup;
         bool playing;
-        int end, shotEnd;
-        static int End(AudioClip c) => Time.frameCount + Mathf.CeilToInt(c.length / Time.deltaTime);
-        public bool isPlaying => playing && (loop || Time.frameCount < end) || Time.frameCount < shotEnd;
-        public void Play() { if (clip) (playing, end) = (true, End(clip)); }
-        public void PlayOneShot(AudioClip c) { if (c) shotEnd = Math.Max(shotEnd, End(c)); }
-        public void Stop() => (playing, shotEnd) = (false, 0);
+        int end;
+        public bool isPlaying => playing && (loop || Time.frameCount < end);
+        public void Play() { if (clip) (playing, end) = (true, Time.frameCount + Mathf.CeilToInt(clip.length / Time.deltaTime)); }
+        public void Stop() => playing = false;
     }
 
     // Particles live lifetimeFrames frames; while playing, one is emitted a frame.

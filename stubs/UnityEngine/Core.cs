@@ -11,7 +11,6 @@ namespace UnityEngine;
 public class SerializeField : Attribute { }
 public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; }
-public enum FindObjectsSortMode { None, InstanceID }
 public enum CursorLockMode { None, Locked, Confined }
 public static class Cursor { public static CursorLockMode lockState; }
 
@@ -64,7 +63,7 @@ public class Object
     }
 
     public static T FindAnyObjectByType<T>() where T : Object => FindObjectsByType<T>().FirstOrDefault();
-    public static T[] FindObjectsByType<T>(FindObjectsSortMode mode = FindObjectsSortMode.None) where T : Object =>
+    public static T[] FindObjectsByType<T>() where T : Object =>
         Engine.objs.OfType<T>().Where(o => !o.destroyed && (o as GameObject ?? (o as Component)?.gameObject)?.Live == true).ToArray();
 
     // Copies serialized fields (engine components: all), lists and structs; inner references point at the copies.
@@ -213,7 +212,6 @@ public class Transform : Component
     public Quaternion rotation { get => p is null ? lr : p.rotation * lr; set => lr = p is null ? value : Quaternion.Inverse(p.rotation) * value; }
     public Vector3 forward => rotation * Vector3.forward;
     public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
     public void SetPositionAndRotation(Vector3 pos, Quaternion rot) { position = pos; rotation = rot; }
     public void SetParent(Transform np, bool worldPositionStays = true)
     {

@@ -106,17 +106,6 @@ public struct Quaternion
         if (axis.sqrMagnitude < 1e-12f) return Vector3.Dot(a, b) >= 0f ? identity : AngleAxis(180f, Vector3.Perp(a));
         return AngleAxis(Vector3.Angle(a, b), axis);
     }
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-    {
-        t = Mathf.Clamp01(t);
-        var d = Dot(a, b);
-        if (d < 0f) { d = -d; b = new(-b.x, -b.y, -b.z, -b.w); }
-        float ka = 1f - t, kb = t;
-        if (d < 0.9995f) { var th = MathF.Acos(d); var s = MathF.Sin(th); ka = MathF.Sin(ka * th) / s; kb = MathF.Sin(kb * th) / s; }
-        var q = new Quaternion(a.x * ka + b.x * kb, a.y * ka + b.y * kb, a.z * ka + b.z * kb, a.w * ka + b.w * kb);
-        var m = MathF.Sqrt(Dot(q, q));
-        return new(q.x / m, q.y / m, q.z / m, q.w / m);
-    }
     public static Quaternion operator *(Quaternion a, Quaternion b) => new(
         a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
         a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,

@@ -165,8 +165,6 @@ public static class Physics
         return distance > 0f;
     }
 
-    public static void Simulate(float step) => Step();
-
     // Trigger overlaps (trigger vs non-trigger) compared with the last step's, told to both objects.
     internal static void Step()
     {

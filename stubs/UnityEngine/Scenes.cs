@@ -39,7 +39,6 @@ public static class SceneManager
         return new Scene(ids);
     }
 
-    public static Scene GetActiveScene() => active;
     public static bool SetActiveScene(Scene s)
     {
         if (!s.isLoaded) return false;
