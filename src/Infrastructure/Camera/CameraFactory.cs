@@ -1,4 +1,4 @@
-using Code.Infrastructure.Configs;
+using Code.Infrastructure.Utils;
 using Cysharp.Threading.Tasks;
 using UnityEngine.AddressableAssets;
 using Object = UnityEngine.Object;
@@ -7,16 +7,9 @@ namespace Code.Infrastructure.Camera
 {
     public class CameraFactory : ICameraFactory
     {
-        private readonly AssetReference _configReference;
-
-        public CameraFactory(IConfigLocator configLocator)
-        {
-            _configReference = configLocator.TryGetConfigAssetReference<CameraFactorySettings>();
-        }
-
         public async UniTask<CameraStateMachineContext.CameraLoadedData> CreateCameraStateMachine()
         {
-            var config = await Addressables.LoadAssetAsync<CameraFactorySettings>(_configReference).ToUniTask();
+            var config = await new SingleConfig<CameraFactorySettings>().LoadConfig();
             var camera = await Addressables.InstantiateAsync(config.Camera).ToUniTask();
             Object.DontDestroyOnLoad(camera);
             return new CameraStateMachineContext.CameraLoadedData { Camera = camera.GetComponent<UnityEngine.Camera>() };

@@ -1,24 +1,17 @@
 using System;
-using Code.Infrastructure.Configs;
+using Code.Infrastructure.Utils;
 using Cysharp.Threading.Tasks;
-using UnityEngine.AddressableAssets;
 using UnityEngine.InputSystem;
 
 namespace Code.Infrastructure.Input
 {
     public class InputService : IInputService, IInputServiceInitializer
     {
-        private readonly AssetReference _configReference;
         private InputActionAsset _asset;
-
-        public InputService(IConfigLocator configLocator)
-        {
-            _configReference = configLocator.TryGetConfigAssetReference<InputSettings>();
-        }
 
         public async UniTask LoadConfigs()
         {
-            var config = await Addressables.LoadAssetAsync<InputSettings>(_configReference).ToUniTask();
+            var config = await new SingleConfig<InputSettings>().LoadConfig();
             _asset = config.InputActions;
         }
 
